@@ -1,0 +1,152 @@
+using Microsoft.Win32;
+using System;
+using System.Collections.Generic;
+using System.IO.Pipes;
+using System.Management;
+using System.Text;
+
+namespace Library
+{
+    public class CSMethods
+    {
+        #region common methods
+        /// <summary>
+        /// Returns -1 when the key or value is missing, or when the value cannot be converted to an
+        /// int. A stored -1 looks the same.
+        /// </summary>
+        internal static int RegistryCheckLM(string RegPath, string RegValue)
+        {
+            int value = -1;
+            try
+            {
+                RegistryKey subKey = Registry.LocalMachine.OpenSubKey(RegPath, false);
+                if (subKey != null)
+                {
+                    object regValue = subKey.GetValue(RegValue);
+                    if (regValue != null) value = Convert.ToInt32(regValue);
+                    subKey.Close();
+                }
+            }
+            catch { }
+            return value;
+        }
+
+        /// <summary>
+        /// Same rules as RegistryCheckLM, applied to HKEY_CURRENT_USER.
+        /// </summary>
+        internal static int RegistryCheckCU(string RegPath, string RegValue)
+        {
+            int value = -1;
+            try
+            {
+                RegistryKey subKey = Registry.CurrentUser.OpenSubKey(RegPath, false);
+                if (subKey != null)
+                {
+                    object regValue = subKey.GetValue(RegValue);
+                    if (regValue != null) value = Convert.ToInt32(regValue);
+                    subKey.Close();
+                }
+            }
+            catch { }
+            return value;
+        }
+
+        /// <summary>
+        /// Returns null when the key or value is missing or reading fails.
+        /// </summary>
+        internal static string RegistryGetStringLM(string RegPath, string RegValue)
+        {
+            string value = null;
+            try
+            {
+                RegistryKey subKey = Registry.LocalMachine.OpenSubKey(RegPath, false);
+                if (subKey != null)
+                {
+                    object regValue = subKey.GetValue(RegValue);
+                    if (regValue != null) value = regValue.ToString();
+                    subKey.Close();
+                }
+            }
+            catch { }
+            return value;
+        }
+
+        /// <summary>
+        /// The timeout is in milliseconds. Every pipe error is swallowed. If connecting or reading
+        /// fails, infodata keeps the request as sent, so callers see their own State and Data back.
+        /// </summary>
+        internal static void SendNamedPipeCommand(ref NAMEDPIPE_COMMAND infodata, string namedPipeName, string str = null, List<DEVICEINFO> devInfoList = null, int timout = 10000)
+        {
+            NamedPipeClientStream pipe = new NamedPipeClientStream(".", namedPipeName, PipeDirection.InOut);
+            byte[] serilizedInfo = NativeMethods.StructToBytes(infodata);
+            try
+            {
+                pipe.Connect(timout);
+                pipe.Write(serilizedInfo, 0, serilizedInfo.Length);
+                if (str != null)
+                {
+                    // Sent as raw UTF-16 after the struct, with no length prefix or terminator.
+                    byte[] addtowl = Encoding.Unicode.GetBytes(str);
+                    pipe.Write(addtowl, 0, addtowl.Length);
+                }
+            }
+            catch { }
+
+            try
+            {
+                // The reply is read into the request buffer, so it must have exactly the
+                // NAMEDPIPE_COMMAND layout.
+                pipe.Read(serilizedInfo, 0, serilizedInfo.Length);
+                infodata = NativeMethods.BytesToStruct<NAMEDPIPE_COMMAND>(serilizedInfo);
+            }
+            catch { }
+
+            // A reply with Command 0 means Data holds the number of DEVICEINFO records that
+            // follow. Each record is read into the list in order.
+            if (devInfoList != null && infodata.Command == 0 && infodata.Data > 0)
+            {
+                DEVICEINFO info = new DEVICEINFO();
+                byte[] array = NativeMethods.StructToBytes(info);
+                try
+                {
+                    for (int i = 0; i < infodata.Data; i++)
+                    {
+                        pipe.Read(array, 0, array.Length);
+                        info = NativeMethods.BytesToStruct<DEVICEINFO>(array);
+                        devInfoList.Add(info);
+                    }
+                }
+                catch { }
+            }
+            pipe.Close();
+        }
+
+        /// <summary>
+        /// Here the reply is a HOSTEDNETWORKINFO rather than a command. infodata is never updated
+        /// by this overload.
+        /// </summary>
+        internal static void SendNamedPipeCommand(ref NAMEDPIPE_COMMAND infodata, string namedPipeName, ref HOSTEDNETWORKINFO hostednetworkinfo, int timout = 10000)
+        {
+            NamedPipeClientStream pipe = new NamedPipeClientStream(".", namedPipeName, PipeDirection.InOut);
+            byte[] serilizedInfo = NativeMethods.StructToBytes(infodata);
+            try
+            {
+                pipe.Connect(timout);
+                pipe.Write(serilizedInfo, 0, serilizedInfo.Length);
+            }
+            catch { }
+
+            // Serialising the caller's struct only sizes the read buffer. Its contents are
+            // overwritten when the read succeeds.
+            byte[] array = NativeMethods.StructToBytes(hostednetworkinfo);
+            try
+            {
+                pipe.Read(array, 0, array.Length);
+                hostednetworkinfo = NativeMethods.BytesToStruct<HOSTEDNETWORKINFO>(array);
+            }
+            catch { }
+            pipe.Close();
+        }
+        #endregion
+    }
+}
