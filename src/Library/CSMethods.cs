@@ -1,9 +1,11 @@
 using Microsoft.Win32;
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.IO.Pipes;
 using System.Management;
 using System.Text;
+using System.Text.Json;
 
 namespace Library
 {
@@ -146,6 +148,68 @@ namespace Library
             }
             catch { }
             pipe.Close();
+        }
+        /// <summary>
+        /// Writes a number under HKEY_CURRENT_USER as a DWORD, creating the key when missing.
+        /// Errors are swallowed like the readers'.
+        /// </summary>
+        internal static void RegistryOptCU(string RegPath, string RegValue, RegType type, object data)
+        {
+            try
+            {
+                using (RegistryKey subKey = Registry.CurrentUser.CreateSubKey(RegPath))
+                {
+                    if (type == RegType.SetValue)
+                        subKey.SetValue(RegValue, Convert.ToInt32(data), RegistryValueKind.DWord);
+                }
+            }
+            catch { }
+        }
+
+        /// <summary>
+        /// Reads the adapter list of a CMD_GET_DEVICEINFO reply: the first size bytes of data
+        /// hold it as UTF-8 JSON. Empty or bad JSON gives an empty list.
+        /// </summary>
+        internal static List<DEVICEINFO> ConvertJsonToDeviceInfo(byte[] data, int size)
+        {
+            try
+            {
+                string json = Encoding.UTF8.GetString(data, 0, size);
+                List<DEVICEINFO> list = JsonSerializer.Deserialize<List<DEVICEINFO>>(json, new JsonSerializerOptions { IncludeFields = true });
+                if (list != null)
+                    return list;
+            }
+            catch { }
+            return new List<DEVICEINFO>();
+        }
+
+        /// <summary>
+        /// Fills the current display mode's size. Returns 1 when the screen is scaled above
+        /// 96 DPI, 0 when it is not, and -1 when the mode can't be read.
+        /// </summary>
+        internal static int GetCurrentDPIState(ref int? width, ref int? height)
+        {
+            DEVMODE devMode = new DEVMODE();
+            if (!NativeMethods.EnumDisplaySettings(null, -1, ref devMode))
+                return -1;
+            width = devMode.dmPelsWidth;
+            height = devMode.dmPelsHeight;
+            return NativeMethods.GetDpiX > 96 ? 1 : 0;
+        }
+
+        /// <summary>
+        /// Ends every running QAHandler process. One that can't be ended is left running.
+        /// </summary>
+        internal static void KillQAHandlerProcess()
+        {
+            foreach (Process process in Process.GetProcessesByName("QAHandler"))
+            {
+                try
+                {
+                    process.Kill();
+                }
+                catch { }
+            }
         }
         #endregion
     }

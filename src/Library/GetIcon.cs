@@ -91,7 +91,7 @@ namespace Library
             SHGetSpecialFolderLocation(IntPtr.Zero, csidl, ref ptrList);
             SHFILEINFOW sh = new SHFILEINFOW();
 
-            SHGFI flags = SHGFI.SHGFI_PIDL | SHGFI.SHGFI_ICON | SHGFI.SHGFI_DISPLAYNAME;
+            SHGFI flags = SHGFI.PIDL | SHGFI.ICON | SHGFI.DISPLAYNAME;
             SHGetFileInfo(ptrList, 0, ref sh, Marshal.SizeOf(sh), flags);
             // Passing IntPtr.Zero as the list lets the hIcon source apply.
             item.image = GetBitmapSource(sh.iIcon, sh.hIcon, IntPtr.Zero);
@@ -104,7 +104,7 @@ namespace Library
         {
             SHFILEINFOW sh = new SHFILEINFOW();
 
-            SHGFI flags = SHGFI.SHGFI_ICON | SHGFI.SHGFI_SYSICONINDEX | SHGFI.SHGFI_TYPENAME | SHGFI.SHGFI_DISPLAYNAME;
+            SHGFI flags = SHGFI.ICON | SHGFI.SYSICONINDEX | SHGFI.TYPENAME | SHGFI.DISPLAYNAME;
 
             // With SHGFI_SYSICONINDEX the return value is the system image list handle. It is
             // stored so GetBitmapSource can draw from it later. The method always returns true.
@@ -137,12 +137,12 @@ namespace Library
                 // dummy.url in the application base directory.
                 if (ext == ".lnk")
                 {
-                    iList = SHGetFileInfoW(fileName, FileAttributesFlags.NORMAL, ref sh, (uint)System.Runtime.InteropServices.Marshal.SizeOf(sh), SHGFI.SHGFI_ICON | SHGFI.SHGFI_SYSICONINDEX);
+                    iList = SHGetFileInfoW(fileName, FileAttributesFlags.NORMAL, ref sh, (uint)System.Runtime.InteropServices.Marshal.SizeOf(sh), SHGFI.ICON | SHGFI.SYSICONINDEX);
                 }
                 else
                 {
                     //取系统默认的Url图标
-                    iList = SHGetFileInfoW(AppDomain.CurrentDomain.BaseDirectory + "dummy.url", FileAttributesFlags.NORMAL, ref sh, (uint)System.Runtime.InteropServices.Marshal.SizeOf(sh), SHGFI.SHGFI_ICON | SHGFI.SHGFI_SYSICONINDEX);
+                    iList = SHGetFileInfoW(AppDomain.CurrentDomain.BaseDirectory + "dummy.url", FileAttributesFlags.NORMAL, ref sh, (uint)System.Runtime.InteropServices.Marshal.SizeOf(sh), SHGFI.ICON | SHGFI.SYSICONINDEX);
                 }
                 // The list handle is passed, so the hIcon source in GetBitmapSource is skipped.
                 item.image = GetBitmapSource(sh.iIcon, sh.hIcon, iList);
@@ -152,7 +152,7 @@ namespace Library
                 {
                     // A separate call with only name flags fetches the display name.
                     SHFILEINFOW sh1 = new SHFILEINFOW();
-                    SHGetFileInfoW(fileName, FileAttributesFlags.NORMAL, ref sh1, (uint)System.Runtime.InteropServices.Marshal.SizeOf(sh1), SHGFI.SHGFI_TYPENAME | SHGFI.SHGFI_DISPLAYNAME);
+                    SHGetFileInfoW(fileName, FileAttributesFlags.NORMAL, ref sh1, (uint)System.Runtime.InteropServices.Marshal.SizeOf(sh1), SHGFI.TYPENAME | SHGFI.DISPLAYNAME);
                     item.name = sh1.szDisplayName;
                 }
                 return true;
@@ -160,7 +160,7 @@ namespace Library
             else
             {
                 SHFILEINFOW sh = new SHFILEINFOW();
-                SHGetFileInfoW(fileName, FileAttributesFlags.NORMAL, ref sh, (uint)System.Runtime.InteropServices.Marshal.SizeOf(sh), SHGFI.SHGFI_ICON | SHGFI.SHGFI_SYSICONINDEX | SHGFI.SHGFI_TYPENAME | SHGFI.SHGFI_DISPLAYNAME);
+                SHGetFileInfoW(fileName, FileAttributesFlags.NORMAL, ref sh, (uint)System.Runtime.InteropServices.Marshal.SizeOf(sh), SHGFI.ICON | SHGFI.SYSICONINDEX | SHGFI.TYPENAME | SHGFI.DISPLAYNAME);
                 item.image = GetBitmapSource(sh.iIcon, sh.hIcon, IntPtr.Zero);
                 item.type = sh.szTypeName;
                 // Strips anything after the last dot. "report.docx" becomes "report", but "v1.2"
