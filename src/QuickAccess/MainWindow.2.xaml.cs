@@ -135,7 +135,7 @@ namespace QuickAccess
 
                 // The DPI row is checked only when no DPI change is loading, so a running change
                 // is not disturbed.
-                if (!platform && CSMethods.RegistryCheckLM(QUICKACCESS_FEATURES_REG_PATH, "DPI") != 0 && loading_DPI.Visibility == Visibility.Hidden)
+                if (platform == OEMPLATFORM.Notebook && CSMethods.RegistryCheckLM(QUICKACCESS_FEATURES_REG_PATH, "DPI") != 0 && loading_DPI.Visibility == Visibility.Hidden)
                 {
                     if (await CheckDPIState() == true)
                         VisibleBorderItem(border_DPI);

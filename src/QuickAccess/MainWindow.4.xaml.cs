@@ -9,7 +9,7 @@ using System.Management;
 using System.Timers;
 using System.Windows.Media.Animation;
 using Microsoft.Win32;
-using QuickAccess.Library;
+using Library;
 
 namespace QuickAccess
 {

@@ -23,10 +23,11 @@ namespace QuickAccess
         {
             public int left, top, right, bottom;
         }
-        public enum PLATFORM
+        public enum OEMPLATFORM
         {
             Notebook,
-            Desktop
+            Desktop,
+            Tablet
         }
         public enum SensorUsageMode
         {
