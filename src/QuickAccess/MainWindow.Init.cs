@@ -45,6 +45,14 @@ namespace QuickAccess
             AutoOnNS = CSMethods.RegistryCheckLM(REG_KEY_OEM_QUICKACCESS, "AutoOnNS") == 1;
             ShowActivated = Startup.IsActivate;
 
+            NetworkRadioChange += MainWindow_NetworkRadioChange;
+            NetworkChange += (s, e) => InitNetworkSharingInfo();
+            DeviceNodeChanged += (s, e) => ReadUserEvent();
+            RadioButtonChanged += MenuItem_Load;
+            FanTableStateChanged += MainWindow_FanTableStateChanged;
+            AdaptiveBrightnessEnableChanged += (s, e) => radiobutton_AdaptiveBrightness.IsChecked = AdaptiveBrightnessEnable;
+            DisplaySettingChanged += MainWindow_DisplaySettingChanged;
+
             CheckUpdate(7);
         }
 
@@ -155,6 +163,61 @@ namespace QuickAccess
         private void combobox_USBCharge_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
             RadioButton_USBCharge_Checked(radiobutton_USBCharge, e);
+        }
+        #endregion
+
+        #region WindowProc events
+        private void MainWindow_NetworkRadioChange(object sender, RoutedEventArgs e)
+        {
+            switch (NetworkRadioStatus.Type)
+            {
+                case 0:
+                    radiobutton_AirplanMode.IsChecked = NetworkRadioStatus.State;
+                    break;
+                case 1:
+                    radiobutton_WiFi.IsChecked = NetworkRadioStatus.State;
+                    break;
+                case 2:
+                    radiobutton_BT.IsChecked = NetworkRadioStatus.State;
+                    break;
+                case 3:
+                    radiobutton_3G.IsChecked = NetworkRadioStatus.State;
+                    break;
+                case 4:
+                    radiobutton_NetworkSharing.IsChecked = NetworkRadioStatus.State;
+                    break;
+                case 5:
+                    radiobutton_GPS.IsChecked = NetworkRadioStatus.State;
+                    break;
+                case 6:
+                    radiobutton_NFC.IsChecked = NetworkRadioStatus.State;
+                    break;
+            }
+        }
+
+        private void MainWindow_FanTableStateChanged(object sender, RoutedEventArgs e)
+        {
+            // True while clean now runs.
+            if (FanTableState.State)
+            {
+                button_CleanNow.IsEnabled = false;
+                loading_CleanNow.Visibility = Visibility.Visible;
+                loading_CleanNow.Start();
+            }
+            else
+            {
+                button_CleanNow.IsEnabled = true;
+                loading_CleanNow.Visibility = Visibility.Hidden;
+                loading_CleanNow.Stop();
+            }
+        }
+
+        private async void MainWindow_DisplaySettingChanged(object sender, RoutedEventArgs e)
+        {
+            if (await NotifyRun())
+                VisibleBorderItem(border_DPI);
+            else
+                HiddenBorderItem(border_DPI);
         }
         #endregion
     }
