@@ -43,7 +43,8 @@ namespace QAService
         {
             while (true)
             {
-                NamedPipeServerStream pipe = new NamedPipeServerStream(name, PipeDirection.InOut, NamedPipeServerStream.MaxAllowedServerInstances, PipeTransmissionMode.Byte, PipeOptions.Asynchronous);
+                // Buffers larger than one reply, so a reply reaches the client in one read.
+                NamedPipeServerStream pipe = new NamedPipeServerStream(name, PipeDirection.InOut, NamedPipeServerStream.MaxAllowedServerInstances, PipeTransmissionMode.Byte, PipeOptions.Asynchronous, 16384, 16384);
                 await pipe.WaitForConnectionAsync();
                 _ = Task.Run(() => Serve(pipe));
             }
