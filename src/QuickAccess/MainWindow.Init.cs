@@ -169,30 +169,10 @@ namespace QuickAccess
         #region WindowProc events
         private void MainWindow_NetworkRadioChange(object sender, RoutedEventArgs e)
         {
-            switch (NetworkRadioStatus.Type)
-            {
-                case 0:
-                    radiobutton_AirplanMode.IsChecked = NetworkRadioStatus.State;
-                    break;
-                case 1:
-                    radiobutton_WiFi.IsChecked = NetworkRadioStatus.State;
-                    break;
-                case 2:
-                    radiobutton_BT.IsChecked = NetworkRadioStatus.State;
-                    break;
-                case 3:
-                    radiobutton_3G.IsChecked = NetworkRadioStatus.State;
-                    break;
-                case 4:
-                    radiobutton_NetworkSharing.IsChecked = NetworkRadioStatus.State;
-                    break;
-                case 5:
-                    radiobutton_GPS.IsChecked = NetworkRadioStatus.State;
-                    break;
-                case 6:
-                    radiobutton_NFC.IsChecked = NetworkRadioStatus.State;
-                    break;
-            }
+            // Indexed by the EVENT_TYPE number the status carries.
+            RadioButton[] toggles = { radiobutton_AirplanMode, radiobutton_WiFi, radiobutton_BT, radiobutton_3G, radiobutton_NetworkSharing, radiobutton_GPS, radiobutton_NFC };
+            if (NetworkRadioStatus.Type >= 0 && NetworkRadioStatus.Type < toggles.Length)
+                toggles[NetworkRadioStatus.Type].IsChecked = NetworkRadioStatus.State;
         }
 
         private void MainWindow_FanTableStateChanged(object sender, RoutedEventArgs e)
