@@ -1,3 +1,4 @@
+using System;
 using System.Windows;
 using System.Windows.Controls;
 using Library;
@@ -69,11 +70,24 @@ namespace QuickAccess
                 bool bUSBCharge = CSMethods.RegistryCheckLM(QUICKACCESS_FEATURES_REG_PATH, "USBCharge") != 0;
                 bool bOSD = CSMethods.RegistryCheckLM(QUICKACCESS_FEATURES_REG_PATH, "OSD") != 0;
                 bool bOSDEnable = CSMethods.RegistryCheckLM(QUICKACCESS_REG_PATH, OSDENABLE_REG_VALUE) == 1;
+                int iAirplanMode = CSMethods.RegistryCheckLM(AIRPLANE_MODE_REG_PATH, AIRPLANE_MODE_REG_VALUE);
+                NAMEDPIPE_COMMAND infodata = new NAMEDPIPE_COMMAND();
+                if (bWiFi)
+                {
+                    infodata.Command = Convert.ToInt32(SERVICE_COMMAND.CMD_WIFI_GET);
+                    CSMethods.SendNamedPipeCommand(ref infodata, NAMEDPIPE_RMSERVICE_CCOMMAND, null, null, 10000);
+                }
 
                 Dispatcher.Invoke(() =>
                 {
+                    if (iAirplanMode != -1)
+                        radiobutton_AirplanMode.IsChecked = iAirplanMode == 1;
                     if (bWiFi)
-                        VisibleBorderItem(border_WiFi);
+                    {
+                        radiobutton_WiFi.IsChecked = infodata.State == 0;
+                        if (infodata.Command == 1)
+                            VisibleBorderItem(border_WiFi);
+                    }
                     if (bBT)
                         VisibleBorderItem(border_BT);
                     if (bUSBCharge)
