@@ -21,7 +21,7 @@ namespace Library
             int value = -1;
             try
             {
-                RegistryKey subKey = Registry.LocalMachine.OpenSubKey(RegPath, false);
+                using RegistryKey subKey = Registry.LocalMachine.OpenSubKey(RegPath, false);
                 if (subKey != null)
                 {
                     object regValue = subKey.GetValue(RegValue);
@@ -41,7 +41,7 @@ namespace Library
             int value = -1;
             try
             {
-                RegistryKey subKey = Registry.CurrentUser.OpenSubKey(RegPath, false);
+                using RegistryKey subKey = Registry.CurrentUser.OpenSubKey(RegPath, false);
                 if (subKey != null)
                 {
                     object regValue = subKey.GetValue(RegValue);

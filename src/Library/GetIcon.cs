@@ -32,6 +32,9 @@ namespace Library
         [DllImport("shell32.dll", EntryPoint = "#727")]
         public static extern Int32 SHGetImageList(Int32 iImageList, ref Guid riid, out IImageList ppv);
 
+        [DllImport("user32.dll", SetLastError = true)]
+        public static extern bool DestroyIcon(IntPtr hIcon);
+
         /// <summary>
         /// Returns null only for a null or empty name. Otherwise an item is always returned,
         /// whatever the shell calls reported.
@@ -51,7 +54,8 @@ namespace Library
 
         /// <summary>
         /// Tries three icon sources in order: the image list from SHGetImageList at index iIcon,
-        /// then hIcon when no list handle was passed, then the passed list at index iIcon.
+        /// then hIcon when no list handle was passed, then the passed list at index iIcon. The
+        /// icons taken from a list are destroyed here; hIcon stays the caller's.
         /// </summary>
         public static BitmapSource GetBitmapSource(int iIcon, IntPtr hIcon, IntPtr shinfoPtrList)
         {
@@ -67,7 +71,14 @@ namespace Library
 
             if (pIcon != IntPtr.Zero)
             {
-                return Imaging.CreateBitmapSourceFromHIcon(pIcon, Int32Rect.Empty, BitmapSizeOptions.FromEmptyOptions());
+                try
+                {
+                    return Imaging.CreateBitmapSourceFromHIcon(pIcon, Int32Rect.Empty, BitmapSizeOptions.FromEmptyOptions());
+                }
+                finally
+                {
+                    DestroyIcon(pIcon);
+                }
             }
             else if (shinfoPtrList == IntPtr.Zero && hIcon != IntPtr.Zero)
             {
@@ -78,7 +89,14 @@ namespace Library
                 // Reached when a list handle was passed, or when neither the image list nor hIcon
                 // gave an icon.
                 IntPtr icon = ImageList_GetIcon(shinfoPtrList, Convert.ToInt32(iIcon), 1);
-                return Imaging.CreateBitmapSourceFromHIcon(icon, Int32Rect.Empty, BitmapSizeOptions.FromEmptyOptions());
+                try
+                {
+                    return Imaging.CreateBitmapSourceFromHIcon(icon, Int32Rect.Empty, BitmapSizeOptions.FromEmptyOptions());
+                }
+                finally
+                {
+                    DestroyIcon(icon);
+                }
             }
         }
 
@@ -93,8 +111,10 @@ namespace Library
 
             SHGFI flags = SHGFI.PIDL | SHGFI.ICON | SHGFI.DISPLAYNAME;
             SHGetFileInfo(ptrList, 0, ref sh, Marshal.SizeOf(sh), flags);
+            Marshal.FreeCoTaskMem(ptrList);
             // Passing IntPtr.Zero as the list lets the hIcon source apply.
             item.image = GetBitmapSource(sh.iIcon, sh.hIcon, IntPtr.Zero);
+            DestroyIcon(sh.hIcon);
             item.name = sh.szDisplayName;
             return item;
         }
@@ -125,8 +145,8 @@ namespace Library
                 return false;
             }
 
-            string ext = Path.GetExtension(fileName);
-            bool isUrl = fileName.StartsWith("http://");
+            string ext = Path.GetExtension(fileName).ToLowerInvariant();
+            bool isUrl = fileName.StartsWith("http://") || fileName.StartsWith("https://");
             if (ext == ".lnk" || ext == ".url" || isUrl)
             {
 
@@ -146,6 +166,7 @@ namespace Library
                 }
                 // The list handle is passed, so the hIcon source in GetBitmapSource is skipped.
                 item.image = GetBitmapSource(sh.iIcon, sh.hIcon, iList);
+                DestroyIcon(sh.hIcon);
 
                 // Web links get no name here, and this branch never sets type.
                 if (!isUrl)
@@ -162,10 +183,11 @@ namespace Library
                 SHFILEINFOW sh = new SHFILEINFOW();
                 SHGetFileInfoW(fileName, FileAttributesFlags.NORMAL, ref sh, (uint)System.Runtime.InteropServices.Marshal.SizeOf(sh), SHGFI.ICON | SHGFI.SYSICONINDEX | SHGFI.TYPENAME | SHGFI.DISPLAYNAME);
                 item.image = GetBitmapSource(sh.iIcon, sh.hIcon, IntPtr.Zero);
+                DestroyIcon(sh.hIcon);
                 item.type = sh.szTypeName;
-                // Strips anything after the last dot. "report.docx" becomes "report", but "v1.2"
-                // also becomes "v1".
-                item.name = Path.GetFileNameWithoutExtension(sh.szDisplayName);
+                // Strips the file's extension when the shell shows it. "report.docx" becomes
+                // "report"; a folder "v1.2", or "v1.2" shown for "v1.2.txt", stays as it is.
+                item.name = !Directory.Exists(fileName) && sh.szDisplayName.EndsWith(ext, StringComparison.OrdinalIgnoreCase) ? Path.GetFileNameWithoutExtension(sh.szDisplayName) : sh.szDisplayName;
                 return true;
             }
         }
