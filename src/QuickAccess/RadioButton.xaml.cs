@@ -76,11 +76,10 @@ namespace QuickAccess
                 return;//表示滑动的距离较小，无法判断，回到原位
             }
 
-            // IsChecked is updated only when a handler is subscribed. With no subscriber the
-            // slider moves but the property keeps its old value.
+            // IsChecked follows the slider whether or not a handler is subscribed.
+            IsChecked = (slider.Value == 1);
             if (RadioChanged != null)
             {
-                IsChecked = (slider.Value == 1);
                 RadioChanged(this, e);
             }
         }
