@@ -35,7 +35,7 @@ namespace QuickAccess
 				{
 					// The helper is launched with "-getr" and blocks this worker thread until it
 					// exits; its exit code carries the value, so this must stay off the UI thread.
-					var QAToasts = System.Diagnostics.Process.Start(AppDomain.CurrentDomain.BaseDirectory + "\\QAToasts.exe", "-getr");
+					using var QAToasts = System.Diagnostics.Process.Start(AppDomain.CurrentDomain.BaseDirectory + "\\QAToasts.exe", "-getr");
 					QAToasts.WaitForExit();
 					// Exit codes of zero or below mean no usable value and map to 0, which the
 					// caller treats as "nothing to recommend".
@@ -144,17 +144,18 @@ namespace QuickAccess
 				});
 				// A State of 0 from the service shows as the checked Bluetooth radio.
 				radiobutton_BT.IsChecked = infodata.State == 0;
+			} catch (Exception ex)
+			{
+				Log.LogWrite(log, LogType.Error, MethodBase.GetCurrentMethod().Name, "An error occurred: " + ex.Message);
+			} finally
+			{
 				//-------------------------------
+				// The loading stops and the radios are re-enabled after an exception too.
 				StopLoading(radiobutton_AirplanMode, loading_AirplanMode);
-				// The radios are re-enabled only on the success path; after an exception they stay
-				// disabled and only the log entry records it.
 				radiobutton_WiFi.IsEnabled = true;
 				radiobutton_BT.IsEnabled = true;
 				radiobutton_3G.IsEnabled = true;
 				radiobutton_NetworkSharing.IsEnabled = true;
-			} catch (Exception ex)
-			{
-				Log.LogWrite(log, LogType.Error, MethodBase.GetCurrentMethod().Name, "An error occurred: " + ex.Message);
 			}
 		}
 		//------------------------------------------------------------------------------------------------------
@@ -189,13 +190,15 @@ namespace QuickAccess
 				if (infodata.Command == 0) {
 					ShowErrorInfo(border_WiFi_ErrorInfo, textblock_WiFi_ErrorInfo, (Application.Current.Resources["MUI_RadioControlError"]).ToString());
 				}
+			} catch (Exception ex)
+			{
+				Log.LogWrite(log, LogType.Error, MethodBase.GetCurrentMethod().Name, "An error occurred: " + ex.Message);
+			} finally
+			{
 				//-------------------------------
 				StopLoading(radiobutton_WiFi, loading_WiFi);
 				radiobutton_AirplanMode.IsEnabled = true;
 				radiobutton_NetworkSharing.IsEnabled = true;
-			} catch (Exception ex)
-			{
-				Log.LogWrite(log, LogType.Error, MethodBase.GetCurrentMethod().Name, "An error occurred: " + ex.Message);
 			}
 		}
 		//------------------------------------------------------------------------------------------------------
@@ -230,13 +233,15 @@ namespace QuickAccess
 				{
 					ShowErrorInfo(border_BT_ErrorInfo, textblock_BT_ErrorInfo, (Application.Current.Resources["MUI_RadioControlError"]).ToString());
 				}
+			} catch (Exception ex)
+			{
+				Log.LogWrite(log, LogType.Error, MethodBase.GetCurrentMethod().Name, "An error occurred: " + ex.Message);
+			} finally
+			{
 				//--------------------------
 				StopLoading(radiobutton_BT, loading_BT);
 				radiobutton_AirplanMode.IsEnabled = true;
 				radiobutton_NetworkSharing.IsEnabled = true;
-			} catch (Exception ex)
-			{
-				Log.LogWrite(log, LogType.Error, MethodBase.GetCurrentMethod().Name, "An error occurred: " + ex.Message);
 			}
 		}
 		//------------------------------------------------------------------------------------------------------
@@ -271,13 +276,15 @@ namespace QuickAccess
 				{
 					ShowErrorInfo(border_3G_ErrorInfo, textblock_3G_ErrorInfo, (Application.Current.Resources["MUI_RadioControlError"]).ToString());
 				}
+			} catch (Exception ex)
+			{
+				Log.LogWrite(log, LogType.Error, MethodBase.GetCurrentMethod().Name, "An error occurred: " + ex.Message);
+			} finally
+			{
 				//--------------------------
 				StopLoading(radiobutton_3G, loading_3G);
 				radiobutton_AirplanMode.IsEnabled = true;
 				radiobutton_NetworkSharing.IsEnabled = true;
-			} catch (Exception ex)
-			{
-				Log.LogWrite(log, LogType.Error, MethodBase.GetCurrentMethod().Name, "An error occurred: " + ex.Message);
 			}
 		}
 		//------------------------------------------------------------------------------------------------------
@@ -308,11 +315,13 @@ namespace QuickAccess
 				{
 					ShowErrorInfo(border_GPS_ErrorInfo, textblock_GPS_ErrorInfo, (Application.Current.Resources["MUI_RadioControlError"]).ToString());
 				}
-				//------------------------
-				StopLoading(radiobutton_GPS, loading_GPS);
 			} catch (Exception ex)
 			{
 				Log.LogWrite(log, LogType.Error, MethodBase.GetCurrentMethod().Name, "An error occurred: " + ex.Message);
+			} finally
+			{
+				//------------------------
+				StopLoading(radiobutton_GPS, loading_GPS);
 			}
 		}
 		//------------------------------------------------------------------------------------------------------
@@ -343,11 +352,13 @@ namespace QuickAccess
 				{
 					ShowErrorInfo(border_NFC_ErrorInfo, textblock_NFC_ErrorInfo, (Application.Current.Resources["MUI_RadioControlError"]).ToString());
 				}
-				//-------------------------
-				StopLoading(radiobutton_NFC, loading_NFC);
 			} catch (Exception ex)
 			{
 				Log.LogWrite(log, LogType.Error, MethodBase.GetCurrentMethod().Name, "An error occurred: " + ex.Message);
+			} finally
+			{
+				//-------------------------
+				StopLoading(radiobutton_NFC, loading_NFC);
 			}
 		}
 		//------------------------------------------------------------------------------------------------------

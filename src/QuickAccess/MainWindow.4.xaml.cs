@@ -43,9 +43,12 @@ namespace QuickAccess
                     {
                         qadpi = Process.Start(AppDomain.CurrentDomain.BaseDirectory + "\\QADPI.exe", "-d");
                     }
-                    qadpi.WaitForExit();
+                    using (qadpi)
+                    {
+                        qadpi.WaitForExit();
 
-                    return qadpi.ExitCode;
+                        return qadpi.ExitCode;
+                    }
                 });
 
                 if (result != 1124) // DPI Setting Service Mode Warning
@@ -53,7 +56,7 @@ namespace QuickAccess
                     // Get DPI From QAToasts
                     int currentDPI = await Task.Run(() =>
                     {
-                        Process process = Process.Start(string.Format("{0}\\{1}.{2}", AppDomain.CurrentDomain.BaseDirectory, "QAToasts", "exe"), "-getr");
+                        using Process process = Process.Start(string.Format("{0}\\{1}.{2}", AppDomain.CurrentDomain.BaseDirectory, "QAToasts", "exe"), "-getr");
                         process.WaitForExit();
                         if (process.ExitCode > 0)
                             return process.ExitCode - 1024;
@@ -74,12 +77,15 @@ namespace QuickAccess
                        TryFindResource("MUI_DPI_Info_Default").ToString().Replace("[Brand]", brand) :
                        TryFindResource("MUI_DPI_Info_Recommend").ToString().Replace("[Brand]", brand);
                 }
-                
-                StopLoading(radiobutton_DPI, loading_DPI);
             }
             catch (Exception ex)
             {
                 Log.LogWrite(log, LogType.Error, MethodBase.GetCurrentMethod().Name, "An error occurred: " + ex.Message);
+                ShowErrorInfo(border_DPI_ErrorInfo, textblock_DPI_ErrorInfo, Application.Current.Resources["MUI_RadioControlError"].ToString());
+            }
+            finally
+            {
+                StopLoading(radiobutton_DPI, loading_DPI);
             }
         }
 
@@ -107,11 +113,19 @@ namespace QuickAccess
                     return infodata;
                 });
 
-                StopLoading(radiobutton_OSD, loading_OSD);
+                if (infodata.Command != (int)NAMEDPIPE_REPLY.NAMEDPIPE_RE_SUCCESS)
+                {
+                    // Operation Failure
+                    ShowErrorInfo(border_OSD_ErrorInfo, textblock_OSD_ErrorInfo, Application.Current.Resources["MUI_RadioControlError"].ToString());
+                }
             }
             catch (Exception ex)
             {
                 Log.LogWrite(log, LogType.Error, MethodBase.GetCurrentMethod().Name, "An error occurred: " + ex.Message);
+            }
+            finally
+            {
+                StopLoading(radiobutton_OSD, loading_OSD);
             }
         }
 
@@ -144,12 +158,15 @@ namespace QuickAccess
                     // Operation Failure
                     ShowErrorInfo(border_USBCharge_ErrorInfo, textblock_USBCharge_ErrorInfo, Application.Current.Resources["MUI_RadioControlError"].ToString());
                 }
-
-                StopLoading(radiobutton_USBCharge, loading_USBCharge);
             }
             catch (Exception ex)
             {
                 Log.LogWrite(log, LogType.Error, MethodBase.GetCurrentMethod().Name, "An error occurred: " + ex.Message);
+                ShowErrorInfo(border_USBCharge_ErrorInfo, textblock_USBCharge_ErrorInfo, Application.Current.Resources["MUI_RadioControlError"].ToString());
+            }
+            finally
+            {
+                StopLoading(radiobutton_USBCharge, loading_USBCharge);
             }
         }
 
@@ -249,32 +266,39 @@ namespace QuickAccess
 
         private async void RadioButton_SunlightReading_Checked(object sender, RoutedEventArgs e)
         {
-#if DEBUG
-            Log.LogWrite(log, LogType.Debug, MethodBase.GetCurrentMethod().Name, "Enter");
-#endif
-            border_Sunlight_ErrorInfo.Height = 0;
-            textblock_Sunlight_ErrorInfo.Text = "";
-
-            NAMEDPIPE_COMMAND infodata = new NAMEDPIPE_COMMAND();
-            infodata.Command = Convert.ToInt32(SERVICE_COMMAND.CMD_SUNLIGHTREADING);
-            infodata.State = (bool)radiobutton_Sunlight.IsChecked ? 1 : 0;
-
-            infodata = await Task.Run(() =>
+            try
             {
-                if (infodata.State == 0)
-                {
-                    IntPtr hWnd = NativeMethods.FindWindow("SUNLIGHTREADING", "Quick Access Sunlight Reading");
-                    NativeMethods.PostMessage(hWnd, (uint)WM.WM_CLOSE, IntPtr.Zero, IntPtr.Zero);
-                }
-                else
-                {
-                    System.Diagnostics.Process.Start(AppDomain.CurrentDomain.BaseDirectory + "\\SunlightReading.exe");
-                }
+#if DEBUG
+                Log.LogWrite(log, LogType.Debug, MethodBase.GetCurrentMethod().Name, "Enter");
+#endif
+                border_Sunlight_ErrorInfo.Height = 0;
+                textblock_Sunlight_ErrorInfo.Text = "";
 
-                CSMethods.SendNamedPipeCommand(ref infodata, NAMEDPIPE_SERVICE_CCOMMAND, null, null, 10000);
+                NAMEDPIPE_COMMAND infodata = new NAMEDPIPE_COMMAND();
+                infodata.Command = Convert.ToInt32(SERVICE_COMMAND.CMD_SUNLIGHTREADING);
+                infodata.State = (bool)radiobutton_Sunlight.IsChecked ? 1 : 0;
 
-                return infodata;
-            });
+                infodata = await Task.Run(() =>
+                {
+                    if (infodata.State == 0)
+                    {
+                        IntPtr hWnd = NativeMethods.FindWindow("SUNLIGHTREADING", "Quick Access Sunlight Reading");
+                        NativeMethods.PostMessage(hWnd, (uint)WM.WM_CLOSE, IntPtr.Zero, IntPtr.Zero);
+                    }
+                    else
+                    {
+                        System.Diagnostics.Process.Start(AppDomain.CurrentDomain.BaseDirectory + "\\SunlightReading.exe")?.Dispose();
+                    }
+
+                    CSMethods.SendNamedPipeCommand(ref infodata, NAMEDPIPE_SERVICE_CCOMMAND, null, null, 10000);
+
+                    return infodata;
+                });
+            }
+            catch (Exception ex)
+            {
+                Log.LogWrite(log, LogType.Error, MethodBase.GetCurrentMethod().Name, "An error occurred: " + ex.Message);
+            }
         }
     }
 }

@@ -106,14 +106,14 @@ namespace QuickAccess
                 {
                     ShowErrorInfo(border_FanTable_ErrorInfo, textblock_FanTable_ErrorInfo, Application.Current.Resources["MUI_RadioControlError"].ToString());
                 }
-
-                // Only reached when nothing throws. The catch below logs the exception but does
-                // not call this.
-                StopLoading(radiobutton_FanTable, loading_FanTable);
             }
             catch (Exception ex)
             {
                 Log.LogWrite(log, LogType.Error, MethodBase.GetCurrentMethod().Name, "An error occurred: " + ex.Message);
+            }
+            finally
+            {
+                StopLoading(radiobutton_FanTable, loading_FanTable);
             }
         }
 
