@@ -121,10 +121,14 @@ namespace QuickAccess
                             devInfoPriority.deviceinfo = devInfo;
                             devInfoPriority.priority = (uint)4;
                         }
+                        else
+                        {
+                            // Other physical media are not offered as the share source.
+                            continue;
+                        }
                     }
 
                     // Only adapters reporting internet access can be offered as the share source.
-                    // Other physical media keep the default priority.
                     if (!AutoOnNS && devInfo.IsInternetAvailable)
                         filtereddevInfoList.Add(devInfoPriority);
                 }
@@ -157,11 +161,6 @@ namespace QuickAccess
                         return x.priority.CompareTo(y.priority);
                     });
 
-                    // Choose the best-priority adapter first; an adapter already being shared
-                    // overrides this in the loop below.
-                    if (filtereddevInfoList.Count > 0)
-                        combobox_NetworkSharing.SelectedIndex = 0;
-
                     foreach (DEVICEINFO_P devinfoP in filtereddevInfoList)
                     {
                         // Each item's Value holds the service's adapter Index, which is what is
@@ -170,6 +169,10 @@ namespace QuickAccess
                         if (devinfoP.deviceinfo.IsShareEnalbe)
                             combobox_NetworkSharing.SelectedIndex = iIndex;
                     }
+
+                    // Choose the best-priority adapter when none is already being shared.
+                    if (combobox_NetworkSharing.SelectedIndex == -1)
+                        combobox_NetworkSharing.SelectedIndex = 0;
                 }
 
                 // Reaching this point means at least one usable adapter exists, so any earlier
