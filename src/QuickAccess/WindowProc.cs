@@ -498,11 +498,13 @@ namespace QuickAccess
         public void PowerOptionSet(Guid subGrup, Guid targetGuid, uint value)
         {
 
-            IntPtr ptrPwrScheme = Marshal.AllocHGlobal(Marshal.SizeOf(typeof(Guid)));
+            // PowerGetActiveScheme allocates the Guid; FreeHGlobal (LocalFree) releases it.
+            IntPtr ptrPwrScheme = IntPtr.Zero;
 
             NativeMethods.PowerGetActiveScheme(IntPtr.Zero, ref ptrPwrScheme);
 
             Guid gPwrScheme = (Guid)Marshal.PtrToStructure(ptrPwrScheme, typeof(Guid));
+            Marshal.FreeHGlobal(ptrPwrScheme);
 
             NativeMethods.SYSTEM_POWER_STATUS systemPowerState = new NativeMethods.SYSTEM_POWER_STATUS();
             NativeMethods.GetSystemPowerStatus(out systemPowerState);
@@ -520,11 +522,13 @@ namespace QuickAccess
         public void PowerOptionGet(Guid subGrup, Guid targetGuid, ref uint value)
         {
 
-            IntPtr ptrPwrScheme = Marshal.AllocHGlobal(Marshal.SizeOf(typeof(Guid)));
+            // PowerGetActiveScheme allocates the Guid; FreeHGlobal (LocalFree) releases it.
+            IntPtr ptrPwrScheme = IntPtr.Zero;
 
             NativeMethods.PowerGetActiveScheme(IntPtr.Zero, ref ptrPwrScheme);
 
             Guid gPwrScheme = (Guid)Marshal.PtrToStructure(ptrPwrScheme, typeof(Guid));
+            Marshal.FreeHGlobal(ptrPwrScheme);
 
             NativeMethods.SYSTEM_POWER_STATUS systemPowerState = new NativeMethods.SYSTEM_POWER_STATUS();
             NativeMethods.GetSystemPowerStatus(out systemPowerState);
@@ -730,7 +734,7 @@ namespace QuickAccess
         #region Registry
         /// <summary>
         /// Returns false and writes to the log if the watcher cannot be created or started. If
-        /// starting fails, watcher may already be assigned.
+        /// starting fails, the watcher already assigned is disposed.
         /// </summary>
         bool StartMonitor(ref RegistryWatcher watcher, RegistryKey hive, string keyPath, string valueName = null)
         {
@@ -762,11 +766,13 @@ namespace QuickAccess
             catch (COMException e)
             {
                 Log.LogWrite(log, LogType.Error, MethodInfo.GetCurrentMethod().Name, "An error occurred: " + e.Message);
+                watcher.Dispose();
                 return false;
             }
             catch (System.Management.ManagementException e)
             {
                 Log.LogWrite(log, LogType.Error, MethodInfo.GetCurrentMethod().Name, "An error occurred: " + e.Message);
+                watcher.Dispose();
                 return false;
             }
 
@@ -797,21 +803,24 @@ namespace QuickAccess
             return true;
         }
         /// <summary>
-        /// This can run off the UI thread. RaiseNetworkRadioChangeEvent marshals the event to the
-        /// dispatcher.
+        /// This runs off the UI thread, so the status is written and the event raised on the
+        /// dispatcher, in turn with MessageProc.
         /// </summary>
         void watcher_RegistryValueChangeEvent(object sender, RegistryValueChangeEventArgs e)
         {
             switch (e.KeyPath)
             {
                 case AIRPLANE_MODE_REG_PATH:
-                    // Type 0 marks an airplane-mode change and is kept apart from the radio codes
-                    // 1 to 6 used in MessageProc.
-                    NetworkRadioStatus.Type = 0;
-                    // The value is read again from the registry instead of being taken from the
-                    // event args. State is true only when the value reads as 1.
-                    NetworkRadioStatus.State = CSMethods.RegistryCheckLM(AIRPLANE_MODE_REG_PATH, AIRPLANE_MODE_REG_VALUE) == 1 ? true : false;
-                    RaiseNetworkRadioChangeEvent();
+                    Dispatcher.BeginInvoke(DispatcherPriority.DataBind, new Action(() =>
+                    {
+                        // Type 0 marks an airplane-mode change and is kept apart from the radio
+                        // codes 1 to 6 used in MessageProc.
+                        NetworkRadioStatus.Type = 0;
+                        // The value is read again from the registry instead of being taken from
+                        // the event args. State is true only when the value reads as 1.
+                        NetworkRadioStatus.State = CSMethods.RegistryCheckLM(AIRPLANE_MODE_REG_PATH, AIRPLANE_MODE_REG_VALUE) == 1 ? true : false;
+                        RaiseNetworkRadioChangeEvent();
+                    }));
                     break;
             }
         }
