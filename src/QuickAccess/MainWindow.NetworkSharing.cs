@@ -87,11 +87,10 @@ namespace QuickAccess
                         string userFriendlyName;
                         MSFT_NetAdapter_NdisMedium ndisMedium;
                         MSFT_NetAdapter_NdisPhysicalMedium ndisPhysicalMedium;
-                        bool bError = false;
-                        netadaptinfo.GetMSFTNetworkAdapterProperty(devInfo.devGuid, out userFriendlyName, out ndisMedium, out ndisPhysicalMedium, out bError);
-                        // Adapters whose properties can't be read are left out of the list
-                        // entirely.
-                        if (bError)
+                        bool bVirtual = false;
+                        netadaptinfo.GetMSFTNetworkAdapterProperty(devInfo.devGuid, out userFriendlyName, out ndisMedium, out ndisPhysicalMedium, out bVirtual);
+                        // Virtual adapters are left out of the list entirely.
+                        if (bVirtual)
                             continue;
 
                         if (ndisPhysicalMedium == MSFT_NetAdapter_NdisPhysicalMedium.BlueTooth)
