@@ -105,7 +105,7 @@ namespace Library
 
             // A reply with Command 0 means Data holds the number of DEVICEINFO records that
             // follow. Each record is read into the list in order.
-            if (devInfoList != null && infodata.Command == 0 && infodata.Data > 0)
+            if (devInfoList != null && infodata.Command == (int)NAMEDPIPE_REPLY.NAMEDPIPE_RE_SUCCESS && infodata.Data > 0)
             {
                 DEVICEINFO info = new DEVICEINFO();
                 byte[] array = NativeMethods.StructToBytes(info);

@@ -62,7 +62,7 @@ namespace Library
             IImageList iList;
             Guid rid = new Guid("46EB5926-582E-4017-9FDF-E8998DAA0950");
             // The result code is not checked. A null iList just moves on to the later sources.
-            SHGetImageList(2, ref rid, out iList);
+            SHGetImageList((int)ImageListIconSize.ExtraLarge, ref rid, out iList);
             IntPtr pIcon = System.IntPtr.Zero;
             if (iList != null)
             {

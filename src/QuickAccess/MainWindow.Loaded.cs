@@ -82,7 +82,7 @@ namespace QuickAccess
                             return infodata;
                         });
 
-                        if (infodata.Command == 0)
+                        if (infodata.Command == (int)NAMEDPIPE_REPLY.NAMEDPIPE_RE_SUCCESS)
                         {
                             // For USB charging, a State of 15 means on.
                             radiobutton_USBCharge.IsChecked = (infodata.State == 15) ? true : false;

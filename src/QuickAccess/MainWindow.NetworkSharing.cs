@@ -69,17 +69,17 @@ namespace QuickAccess
                     }
                 }
 
-                // Lower priority sorts first: Wi-Fi at MediaType 6 gets 0, then Ethernet 1, native
-                // Wi-Fi 2, wireless WAN 4.
+                // Lower priority sorts first, in NETWORKSHARING_PROVIDER order: PPPoE, then
+                // Ethernet, native Wi-Fi, wireless WAN.
                 List<DEVICEINFO_P> filtereddevInfoList = new List<DEVICEINFO_P>();
                 foreach (DEVICEINFO devInfo in devInfoList)
                 {
                     DEVICEINFO_P devInfoPriority = new DEVICEINFO_P();
 
-                    if (devInfo.MediaType == 6u)
+                    if (devInfo.MediaType == (uint)NETCON_MEDIATYPE.NCM_PPPOE)
                     {
                         devInfoPriority.deviceinfo = devInfo;
-                        devInfoPriority.priority = 0u;
+                        devInfoPriority.priority = (uint)NETWORKSHARING_PROVIDER.PROVIDER_PPPOE;
                     }
                     else
                     {
@@ -96,15 +96,15 @@ namespace QuickAccess
                         if (ndisPhysicalMedium == MSFT_NetAdapter_NdisPhysicalMedium.BlueTooth)
                         {
                             devInfoPriority.deviceinfo = devInfo;
-                            devInfoPriority.priority = (uint)3;
-                            // Bluetooth adapters are always skipped, so the priority 3 set here
+                            devInfoPriority.priority = (uint)NETWORKSHARING_PROVIDER.PROVIDER_BT;
+                            // Bluetooth adapters are always skipped, so the priority set here
                             // never reaches the list.
                             continue;
                         }
                         else if (ndisPhysicalMedium == MSFT_NetAdapter_NdisPhysicalMedium._802_3)
                         {
                             devInfoPriority.deviceinfo = devInfo;
-                            devInfoPriority.priority = (uint)1;
+                            devInfoPriority.priority = (uint)NETWORKSHARING_PROVIDER.PROVIDER_LAN;
                         }
                         else if (ndisPhysicalMedium == MSFT_NetAdapter_NdisPhysicalMedium.Native_802_11)
                         {
@@ -113,12 +113,12 @@ namespace QuickAccess
                             IsWiFiSupport = true;
 
                             devInfoPriority.deviceinfo = devInfo;
-                            devInfoPriority.priority = (uint)2;
+                            devInfoPriority.priority = (uint)NETWORKSHARING_PROVIDER.PROVIDER_WIFI;
                         }
                         else if (ndisPhysicalMedium == MSFT_NetAdapter_NdisPhysicalMedium.WirelessWAN)
                         {
                             devInfoPriority.deviceinfo = devInfo;
-                            devInfoPriority.priority = (uint)4;
+                            devInfoPriority.priority = (uint)NETWORKSHARING_PROVIDER.PROVIDER_3G;
                         }
                         else
                         {
@@ -190,7 +190,7 @@ namespace QuickAccess
 
                 // A returned Command of 0 is taken as success; any other value leaves the controls
                 // as they are.
-                if (infodata.Command == 0)
+                if (infodata.Command == (int)NAMEDPIPE_REPLY.NAMEDPIPE_RE_SUCCESS)
                 {
                     // In auto mode sharing may be on with Data 0, which is reported with the same
                     // no-internet message.

@@ -186,7 +186,7 @@ namespace QuickAccess
                     return;
                 }
 
-                if (radiobutton_WiFi.IsChecked != true && (int)platform == 0)
+                if (radiobutton_WiFi.IsChecked != true && platform == OEMPLATFORM.Notebook)
                 {
                     ShowErrorInfo(border_NetworkSharing_ErrorInfo, textblock_NetworkSharing_ErrorInfo, Application.Current.Resources["MUI_NetworkSharing_WiFi_ErrofInfo"].ToString());
                     (sender as RadioButton).IsChecked = false;

@@ -71,7 +71,7 @@ namespace QuickAccess
                             // For this command, Command coming back as 0 is treated as success,
                             // and State 0xF as charging on. Data holds the value the combo box
                             // selects.
-                            if (infodata.Command == 0)
+                            if (infodata.Command == (int)NAMEDPIPE_REPLY.NAMEDPIPE_RE_SUCCESS)
                             {
                                 radiobutton_USBCharge.IsChecked = infodata.State == 0xF;
                                 // The handler is detached while SelectedValue is set from the
@@ -243,9 +243,9 @@ namespace QuickAccess
                     CSMethods.SendNamedPipeCommand(ref infodata, NAMEDPIPE_SERVICE_CCOMMAND , null, null, 10000);
                     return infodata;
                 });
-                // Bit 2 (0x4) of State switches the themes label text. When the resource is
-                // missing, the exception is swallowed and the default text stays.
-                if (infodata.Command == 0 && (infodata.State & 0x4) > 0)
+                // The DiscreteTablet bit of State switches the themes label text. When the resource
+                // is missing, the exception is swallowed and the default text stays.
+                if (infodata.Command == (int)NAMEDPIPE_REPLY.NAMEDPIPE_RE_SUCCESS && (infodata.State & (int)SensorUsageMode.DiscreteTablet) > 0)
                 {
                     try
                     {

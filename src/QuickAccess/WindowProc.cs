@@ -537,7 +537,7 @@ namespace QuickAccess
             {
                 NativeMethods.PowerReadACValueIndex(IntPtr.Zero, ref gPwrScheme, ref subGrup, ref targetGuid, ref value);
             }
-            else if ((byte)systemPowerState._ACLineStatus == (byte)0)
+            else if (systemPowerState._ACLineStatus == NativeMethods.ACLineStatus.Offline)
             {
                 NativeMethods.PowerReadDCValueIndex(IntPtr.Zero, ref gPwrScheme, ref subGrup, ref targetGuid, ref value);
             }
@@ -574,72 +574,72 @@ namespace QuickAccess
                 // carries that status's value.
                 switch (wParam.ToInt64())
                 {
-                    case 1:
-                        NetworkRadioStatus.Type = 1;
+                    case (long)EVENT_TYPE.WIRELESS_WIFI:
+                        NetworkRadioStatus.Type = (int)EVENT_TYPE.WIRELESS_WIFI;
                         // For radio types 1, 2, 3, 5 and 6, an lParam of 0 maps to State true and
                         // any other value maps to false.
                         NetworkRadioStatus.State = lParam.ToInt64().Equals(0) ? true : false;
                         RaiseNetworkRadioChangeEvent();
                         break;
-                    case 2:
-                        NetworkRadioStatus.Type = 2;
+                    case (long)EVENT_TYPE.WIRELESS_BLUETOOTH:
+                        NetworkRadioStatus.Type = (int)EVENT_TYPE.WIRELESS_BLUETOOTH;
                         NetworkRadioStatus.State = lParam.ToInt64().Equals(0) ? true : false;
                         RaiseNetworkRadioChangeEvent();
                         break;
-                    case 3:
-                        NetworkRadioStatus.Type = 3;
+                    case (long)EVENT_TYPE.WIRELESS_3G:
+                        NetworkRadioStatus.Type = (int)EVENT_TYPE.WIRELESS_3G;
                         NetworkRadioStatus.State = lParam.ToInt64().Equals(0) ? true : false;
                         RaiseNetworkRadioChangeEvent();
                         break;
-                    case 4:
-                        NetworkRadioStatus.Type = 4;
+                    case (long)EVENT_TYPE.WIRELESS_HOSTEDNETWORK:
+                        NetworkRadioStatus.Type = (int)EVENT_TYPE.WIRELESS_HOSTEDNETWORK;
                         // Type 4 uses the opposite mapping: only an lParam of 1 gives true.
                         NetworkRadioStatus.State = lParam.ToInt64().Equals(1) ? true : false;
                         RaiseNetworkRadioChangeEvent();
                         break;
-                    case 5:
-                        NetworkRadioStatus.Type = 5;
+                    case (long)EVENT_TYPE.WIRELESS_GPS:
+                        NetworkRadioStatus.Type = (int)EVENT_TYPE.WIRELESS_GPS;
                         NetworkRadioStatus.State = lParam.ToInt64().Equals(0) ? true : false;
                         RaiseNetworkRadioChangeEvent();
                         break;
-                    case 6:
-                        NetworkRadioStatus.Type = 6;
+                    case (long)EVENT_TYPE.WIRELESS_NFC:
+                        NetworkRadioStatus.Type = (int)EVENT_TYPE.WIRELESS_NFC;
                         NetworkRadioStatus.State = lParam.ToInt64().Equals(0) ? true : false;
                         RaiseNetworkRadioChangeEvent();
                         break;
-                    case 7:
-                        DisplayOrientationMode.Type = 7;
+                    case (long)EVENT_TYPE.DISPLAY_SETTING_CHANGED:
+                        DisplayOrientationMode.Type = (int)EVENT_TYPE.DISPLAY_SETTING_CHANGED;
                         DisplayOrientationMode.State = lParam.ToInt64().Equals(0) ? true : false;
                         RaiseDisplaySettingChangedEvent();
                         break;
-                    case 8:
-                        TabTipState.Type = 8;
+                    case (long)EVENT_TYPE.TABTIP_STATECHANGE:
+                        TabTipState.Type = (int)EVENT_TYPE.TABTIP_STATECHANGE;
                         // Only an lParam of exactly 1 gives true.
                         TabTipState.State = lParam.ToInt64() == 1 ? true : false;
                         RaiseTabTipStateChangedEvent();
                         break;
-                    case 9:
+                    case (long)EVENT_TYPE.DEVICE_CHANGED_NEW:
                         // Here Type holds lParam itself rather than the message code. State tells
                         // the two codes apart: 9 gives true and 10 gives false.
                         DeviceNodeState.Type = (int)lParam.ToInt64();
                         DeviceNodeState.State = true;
                         RaiseDeviceNodeChangedEvent();
                         break;
-                    case 10:
+                    case (long)EVENT_TYPE.DEVICE_CHANGED_REMOVE:
                         DeviceNodeState.Type = (int)lParam.ToInt64();
                         DeviceNodeState.State = false;
                         RaiseDeviceNodeChangedEvent();
                         break;
-                    case 11:
+                    case (long)EVENT_TYPE.THEME_CHANGED:
                         RaiseThemeChangedEvent();
                         break;
-                    case 12:
-                        FanTableState.Type = 12;
+                    case (long)EVENT_TYPE.DUST_CLEAN:
+                        FanTableState.Type = (int)EVENT_TYPE.DUST_CLEAN;
                         // Any nonzero lParam counts as true.
                         FanTableState.State = lParam.ToInt64().Equals(0) ? false : true;
                         RaiseFanTableStateChangedEvent();
                         break;
-                    case 13:
+                    case (long)EVENT_TYPE.UPDATE_RADIOBUTTON:
                         RaiseRadioButtonChangedEvent();
                         break;
                 }
@@ -649,8 +649,8 @@ namespace QuickAccess
                 switch (wParam.ToInt64())
                 {
                     // On the INetwork message, only code 5 is handled. Other codes are ignored.
-                    case 5:
-                        NetworkStatus.Type = 5;
+                    case (long)INETWORK_EVENT.EVENT_NETWORKCONNECTIONCONNECTIVITYCHANGED:
+                        NetworkStatus.Type = (int)INETWORK_EVENT.EVENT_NETWORKCONNECTIONCONNECTIVITYCHANGED;
                         NetworkStatus.State = lParam.ToInt64().Equals(0) ? false : true;
                         RaiseNetworkChangeEvent();
                         break;
@@ -815,7 +815,7 @@ namespace QuickAccess
                     {
                         // Type 0 marks an airplane-mode change and is kept apart from the radio
                         // codes 1 to 6 used in MessageProc.
-                        NetworkRadioStatus.Type = 0;
+                        NetworkRadioStatus.Type = (int)EVENT_TYPE.WIRELESS_AIRPLANEMODE;
                         // The value is read again from the registry instead of being taken from
                         // the event args. State is true only when the value reads as 1.
                         NetworkRadioStatus.State = CSMethods.RegistryCheckLM(AIRPLANE_MODE_REG_PATH, AIRPLANE_MODE_REG_VALUE) == 1 ? true : false;

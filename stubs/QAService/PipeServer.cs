@@ -166,7 +166,7 @@ namespace QAService
                 Guid.TryParse(ni.Id, out guid);
                 list.Add(new DEVICEINFO
                 {
-                    MediaType = (uint)(ni.NetworkInterfaceType == NetworkInterfaceType.Ppp ? 6 : ni.NetworkInterfaceType == NetworkInterfaceType.Tunnel ? 5 : 3),
+                    MediaType = (uint)(ni.NetworkInterfaceType == NetworkInterfaceType.Ppp ? NETCON_MEDIATYPE.NCM_PPPOE : ni.NetworkInterfaceType == NetworkInterfaceType.Tunnel ? NETCON_MEDIATYPE.NCM_TUNNEL : NETCON_MEDIATYPE.NCM_LAN),
                     devGuid = guid,
                     devName = ni.Name,
                     Index = i,
