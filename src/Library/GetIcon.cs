@@ -88,7 +88,7 @@ namespace Library
             {
                 // Reached when a list handle was passed, or when neither the image list nor hIcon
                 // gave an icon.
-                IntPtr icon = ImageList_GetIcon(shinfoPtrList, Convert.ToInt32(iIcon), 1);
+                IntPtr icon = ImageList_GetIcon(shinfoPtrList, iIcon, 1);
                 try
                 {
                     return Imaging.CreateBitmapSourceFromHIcon(icon, Int32Rect.Empty, BitmapSizeOptions.FromEmptyOptions());
@@ -128,7 +128,7 @@ namespace Library
 
             // With SHGFI_SYSICONINDEX the return value is the system image list handle. It is
             // stored so GetBitmapSource can draw from it later. The method always returns true.
-            IntPtr iconIndex = SHGetFileInfoW(shortcutPath, FileAttributesFlags.NORMAL, ref sh, (uint)System.Runtime.InteropServices.Marshal.SizeOf(sh), flags);
+            IntPtr iconIndex = SHGetFileInfoW(shortcutPath, FileAttributesFlags.NORMAL, ref sh, (uint)Marshal.SizeOf(sh), flags);
             item.SysIconIndex = sh.iIcon;
             item.SyshIcon = sh.hIcon;
             item.SysiIconList = iconIndex;
@@ -157,12 +157,12 @@ namespace Library
                 // dummy.url in the application base directory.
                 if (ext == ".lnk")
                 {
-                    iList = SHGetFileInfoW(fileName, FileAttributesFlags.NORMAL, ref sh, (uint)System.Runtime.InteropServices.Marshal.SizeOf(sh), SHGFI.ICON | SHGFI.SYSICONINDEX);
+                    iList = SHGetFileInfoW(fileName, FileAttributesFlags.NORMAL, ref sh, (uint)Marshal.SizeOf(sh), SHGFI.ICON | SHGFI.SYSICONINDEX);
                 }
                 else
                 {
                     //取系统默认的Url图标
-                    iList = SHGetFileInfoW(AppDomain.CurrentDomain.BaseDirectory + "dummy.url", FileAttributesFlags.NORMAL, ref sh, (uint)System.Runtime.InteropServices.Marshal.SizeOf(sh), SHGFI.ICON | SHGFI.SYSICONINDEX);
+                    iList = SHGetFileInfoW(AppDomain.CurrentDomain.BaseDirectory + "dummy.url", FileAttributesFlags.NORMAL, ref sh, (uint)Marshal.SizeOf(sh), SHGFI.ICON | SHGFI.SYSICONINDEX);
                 }
                 // The list handle is passed, so the hIcon source in GetBitmapSource is skipped.
                 item.image = GetBitmapSource(sh.iIcon, sh.hIcon, iList);
@@ -173,7 +173,7 @@ namespace Library
                 {
                     // A separate call with only name flags fetches the display name.
                     SHFILEINFOW sh1 = new SHFILEINFOW();
-                    SHGetFileInfoW(fileName, FileAttributesFlags.NORMAL, ref sh1, (uint)System.Runtime.InteropServices.Marshal.SizeOf(sh1), SHGFI.TYPENAME | SHGFI.DISPLAYNAME);
+                    SHGetFileInfoW(fileName, FileAttributesFlags.NORMAL, ref sh1, (uint)Marshal.SizeOf(sh1), SHGFI.TYPENAME | SHGFI.DISPLAYNAME);
                     item.name = sh1.szDisplayName;
                 }
                 return true;
@@ -181,7 +181,7 @@ namespace Library
             else
             {
                 SHFILEINFOW sh = new SHFILEINFOW();
-                SHGetFileInfoW(fileName, FileAttributesFlags.NORMAL, ref sh, (uint)System.Runtime.InteropServices.Marshal.SizeOf(sh), SHGFI.ICON | SHGFI.SYSICONINDEX | SHGFI.TYPENAME | SHGFI.DISPLAYNAME);
+                SHGetFileInfoW(fileName, FileAttributesFlags.NORMAL, ref sh, (uint)Marshal.SizeOf(sh), SHGFI.ICON | SHGFI.SYSICONINDEX | SHGFI.TYPENAME | SHGFI.DISPLAYNAME);
                 item.image = GetBitmapSource(sh.iIcon, sh.hIcon, IntPtr.Zero);
                 DestroyIcon(sh.hIcon);
                 item.type = sh.szTypeName;

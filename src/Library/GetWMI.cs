@@ -45,7 +45,7 @@ namespace Library
                     name = mo.GetPropertyValue(Win8StandardCimv2.MSFT_NetAdapter.Name).ToString();
                     // These properties arrive boxed as UInt32, so they must be unboxed as UInt32
                     // before narrowing to int.
-                    mediumType = (MSFT_NetAdapter_NdisMedium)(int)(int)(UInt32)mo.GetPropertyValue(Win8StandardCimv2.MSFT_NetAdapter.NdisMedium);
+                    mediumType = (MSFT_NetAdapter_NdisMedium)(int)(UInt32)mo.GetPropertyValue(Win8StandardCimv2.MSFT_NetAdapter.NdisMedium);
 
                     phyMediumType = (MSFT_NetAdapter_NdisPhysicalMedium)(int)(UInt32)mo.GetPropertyValue(Win8StandardCimv2.MSFT_NetAdapter.NdisPhysicalMedium);
 

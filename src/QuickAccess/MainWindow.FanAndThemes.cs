@@ -124,24 +124,24 @@ namespace QuickAccess
                 border_CleanNow_ErrorInfo.Height = 0;
                 textblock_CleanNow_ErrorInfo.Text = "";
 
-                Library.NAMEDPIPE_COMMAND infodata = new Library.NAMEDPIPE_COMMAND();
+                NAMEDPIPE_COMMAND infodata = new NAMEDPIPE_COMMAND();
 
                 // Sent on the event pipe rather than the service pipe. Its reply is not checked.
-                infodata.Command = Convert.ToInt32(Library.SERVICE_COMMAND.CMD_SETNOTOAST);
-                infodata = await System.Threading.Tasks.Task.Run(() =>
+                infodata.Command = Convert.ToInt32(SERVICE_COMMAND.CMD_SETNOTOAST);
+                infodata = await Task.Run(() =>
                 {
-                    Library.CSMethods.SendNamedPipeCommand(ref infodata, NAMEDPIPE_EVENT_CCOMMAND);
+                    CSMethods.SendNamedPipeCommand(ref infodata, NAMEDPIPE_EVENT_CCOMMAND);
                     return infodata;
                 });
 
-                infodata = new Library.NAMEDPIPE_COMMAND();
-                infodata.Command = Convert.ToInt32(Library.SERVICE_COMMAND.CMD_WMI_SETFUNCTION);
+                infodata = new NAMEDPIPE_COMMAND();
+                infodata.Command = Convert.ToInt32(SERVICE_COMMAND.CMD_WMI_SETFUNCTION);
                 // Same layout as the fan-table call: bit 16 is set and the low 16 bits hold the
                 // function code.
                 infodata.Data = 0x00010107;
-                infodata = await System.Threading.Tasks.Task.Run(() =>
+                infodata = await Task.Run(() =>
                 {
-                    Library.CSMethods.SendNamedPipeCommand(ref infodata, NAMEDPIPE_SERVICE_CCOMMAND);
+                    CSMethods.SendNamedPipeCommand(ref infodata, NAMEDPIPE_SERVICE_CCOMMAND);
                     return infodata;
                 });
                 // The button and spinner are only reset here, on failure. On success they stay as

@@ -62,7 +62,7 @@ namespace QuickAccess
                     });
 
                     // For Bluetooth, a State of 0 means on.
-                    radiobutton_BT.IsChecked = (infodata.State == 0) ? true : false;
+                    radiobutton_BT.IsChecked = infodata.State == 0;
                 }
 
                 if (border_USBCharge.Height != 0)
@@ -85,7 +85,7 @@ namespace QuickAccess
                         if (infodata.Command == (int)NAMEDPIPE_REPLY.NAMEDPIPE_RE_SUCCESS)
                         {
                             // For USB charging, a State of 15 means on.
-                            radiobutton_USBCharge.IsChecked = (infodata.State == 15) ? true : false;
+                            radiobutton_USBCharge.IsChecked = infodata.State == 15;
                             // The handler is detached so the value set here isn't treated as a
                             // user choice and sent back to the service.
                             combobox_USBCharge.SelectionChanged -= new SelectionChangedEventHandler(combobox_USBCharge_SelectionChanged);
@@ -137,7 +137,7 @@ namespace QuickAccess
                 // is not disturbed.
                 if (platform == OEMPLATFORM.Notebook && CSMethods.RegistryCheckLM(QUICKACCESS_FEATURES_REG_PATH, "DPI") != 0 && loading_DPI.Visibility == Visibility.Hidden)
                 {
-                    if (await CheckDPIState() == true)
+                    if (await CheckDPIState())
                         VisibleBorderItem(border_DPI);
                     else
                         HiddenBorderItem(border_DPI);

@@ -64,7 +64,7 @@ namespace QuickAccess
                         radiobutton_NetworkSharing.IsEnabled = true;
                         // The combo box stays locked while sharing is on, so the source adapter
                         // cannot change under an active share.
-                        if (!(bool)radiobutton_NetworkSharing.IsChecked)
+                        if (!radiobutton_NetworkSharing.IsChecked)
                             combobox_NetworkSharing.IsEnabled = true;
                     }
                 }
@@ -199,12 +199,12 @@ namespace QuickAccess
                         ShowErrorInfo(border_NetworkSharing_ErrorInfo, textblock_NetworkSharing_ErrorInfo,
                             Application.Current.Resources["MUI_NetworkSharing_Internet_ErrofInfo"].ToString());
                     }
-                    radiobutton_NetworkSharing.IsChecked = (infodata.State == 1) ? true : false;
+                    radiobutton_NetworkSharing.IsChecked = infodata.State == 1;
                     // While sharing is on, the source, SSID and password are locked so they can't
                     // be edited mid-share.
-                    combobox_NetworkSharing.IsEnabled = (infodata.State == 1) ? false : true;
-                    textbox_SSID.IsEnabled = (infodata.State == 1) ? false : true;
-                    textbox_PWD.IsEnabled = (infodata.State == 1) ? false : true;
+                    combobox_NetworkSharing.IsEnabled = infodata.State != 1;
+                    textbox_SSID.IsEnabled = infodata.State != 1;
+                    textbox_PWD.IsEnabled = infodata.State != 1;
                 }
             }
             catch (Exception ex)

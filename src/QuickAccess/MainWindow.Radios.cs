@@ -178,9 +178,8 @@ namespace QuickAccess
 				StartLoading(radiobutton_WiFi, loading_WiFi);
 				var infodata = new NAMEDPIPE_COMMAND();
 				infodata.Command = Convert.ToInt32(SERVICE_COMMAND.CMD_WIFI_SET);
-				// The radio's new checked state is sent as 1 for on and 0 for off; a null
-				// IsChecked counts as off.
-				infodata.State = (sender as RadioButton).IsChecked == true ? 1 : 0;
+				// The radio's new checked state is sent as 1 for on and 0 for off.
+				infodata.State = (sender as RadioButton).IsChecked ? 1 : 0;
 				infodata = await Task.Run<NAMEDPIPE_COMMAND>(() =>
 				{
 					CSMethods.SendNamedPipeCommand(ref infodata, NAMEDPIPE_RMSERVICE_CCOMMAND);
@@ -222,7 +221,7 @@ namespace QuickAccess
 				var infodata = new NAMEDPIPE_COMMAND();
 				infodata.Command = Convert.ToInt32(SERVICE_COMMAND.CMD_BT_SET);
 				// Same on/off encoding as Wi-Fi: 1 when checked, 0 otherwise.
-				infodata.State = (sender as RadioButton).IsChecked == true ? 1 : 0;
+				infodata.State = (sender as RadioButton).IsChecked ? 1 : 0;
 				infodata = await Task.Run<NAMEDPIPE_COMMAND>(() =>
 				{
 					CSMethods.SendNamedPipeCommand(ref infodata, NAMEDPIPE_RMSERVICE_CCOMMAND);
@@ -265,7 +264,7 @@ namespace QuickAccess
 				var infodata = new NAMEDPIPE_COMMAND();
 				infodata.Command = Convert.ToInt32(SERVICE_COMMAND.CMD_3G_SET);
 				// Same on/off encoding as the other radios: 1 when checked, 0 otherwise.
-				infodata.State = (sender as RadioButton).IsChecked == true ? 1 : 0;
+				infodata.State = (sender as RadioButton).IsChecked ? 1 : 0;
 				infodata = await Task.Run<NAMEDPIPE_COMMAND>(() =>
 				{
 					CSMethods.SendNamedPipeCommand(ref infodata, NAMEDPIPE_RMSERVICE_CCOMMAND);
@@ -304,7 +303,7 @@ namespace QuickAccess
 				StartLoading(radiobutton_GPS, loading_GPS);
 				var infodata = new NAMEDPIPE_COMMAND();
 				infodata.Command = Convert.ToInt32(SERVICE_COMMAND.CMD_GPS_SET);
-				infodata.State = (sender as RadioButton).IsChecked == true ? 1 : 0;
+				infodata.State = (sender as RadioButton).IsChecked ? 1 : 0;
 				infodata = await Task.Run<NAMEDPIPE_COMMAND>(() =>
 				{
 					CSMethods.SendNamedPipeCommand(ref infodata, NAMEDPIPE_RMSERVICE_CCOMMAND);
@@ -341,7 +340,7 @@ namespace QuickAccess
 				StartLoading(radiobutton_NFC, loading_NFC);
 				var infodata = new NAMEDPIPE_COMMAND();
 				infodata.Command = Convert.ToInt32(SERVICE_COMMAND.CMD_NFC_SET);
-				infodata.State = (sender as RadioButton).IsChecked == true ? 1 : 0;
+				infodata.State = (sender as RadioButton).IsChecked ? 1 : 0;
 				infodata = await Task.Run< NAMEDPIPE_COMMAND>(() =>
 				{
 					CSMethods.SendNamedPipeCommand(ref infodata, NAMEDPIPE_RMSERVICE_CCOMMAND);

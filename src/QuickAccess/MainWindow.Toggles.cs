@@ -30,7 +30,7 @@ namespace QuickAccess
 
                 StartLoading(radiobutton_DPI, loading_DPI);
 
-                bool state = (bool)(sender as RadioButton).IsChecked;  // DPI Function : true
+                bool state = (sender as RadioButton).IsChecked;  // DPI Function : true
 
                 int result = await Task.Run(() =>
                 {
@@ -56,7 +56,7 @@ namespace QuickAccess
                     // Get DPI From QAToasts
                     int currentDPI = await Task.Run(() =>
                     {
-                        using Process process = Process.Start(string.Format("{0}\\{1}.{2}", AppDomain.CurrentDomain.BaseDirectory, "QAToasts", "exe"), "-getr");
+                        using Process process = Process.Start(AppDomain.CurrentDomain.BaseDirectory + "\\QAToasts.exe", "-getr");
                         process.WaitForExit();
                         if (process.ExitCode > 0)
                             return process.ExitCode - 1024;
@@ -73,7 +73,7 @@ namespace QuickAccess
                 string brand = CSMethods.RegistryGetStringLM(@"SOFTWARE\OEM\Quick Access", "Manufacturer_Name");
                 if (brand != null)
                 {
-                    textblock_DPI_info.Text = (bool)(sender as RadioButton).IsChecked ?
+                    textblock_DPI_info.Text = (sender as RadioButton).IsChecked ?
                        TryFindResource("MUI_DPI_Info_Default").ToString().Replace("[Brand]", brand) :
                        TryFindResource("MUI_DPI_Info_Recommend").ToString().Replace("[Brand]", brand);
                 }
@@ -104,7 +104,7 @@ namespace QuickAccess
 
                 NAMEDPIPE_COMMAND infodata = new NAMEDPIPE_COMMAND();
                 infodata.Command = Convert.ToInt32(SERVICE_COMMAND.CMD_SHOWOSD);
-                infodata.State = (bool)(sender as RadioButton).IsChecked ? 1 : 0;  //OSD功能打開
+                infodata.State = (sender as RadioButton).IsChecked ? 1 : 0;  //OSD功能打開
 
                 infodata = await Task.Run(() =>
                 {
@@ -143,7 +143,7 @@ namespace QuickAccess
 
                 NAMEDPIPE_COMMAND infodata = new NAMEDPIPE_COMMAND();
                 infodata.Command = Convert.ToInt32(SERVICE_COMMAND.CMD_USBCHARGE_SET);
-                infodata.State = (bool)(sender as RadioButton).IsChecked ? 1 : 0;
+                infodata.State = (sender as RadioButton).IsChecked ? 1 : 0;
                 infodata.Data = int.Parse(combobox_USBCharge.SelectedValue.ToString());
 
                 infodata = await Task.Run(() =>
@@ -186,14 +186,14 @@ namespace QuickAccess
                     return;
                 }
 
-                if (radiobutton_WiFi.IsChecked != true && platform == OEMPLATFORM.Notebook)
+                if (!radiobutton_WiFi.IsChecked && platform == OEMPLATFORM.Notebook)
                 {
                     ShowErrorInfo(border_NetworkSharing_ErrorInfo, textblock_NetworkSharing_ErrorInfo, Application.Current.Resources["MUI_NetworkSharing_WiFi_ErrofInfo"].ToString());
                     (sender as RadioButton).IsChecked = false;
                     return;
                 }
 
-                if ((bool)(sender as RadioButton).IsChecked)
+                if ((sender as RadioButton).IsChecked)
                 {
                     // Set SSID and Password
                     if (textbox_SSID.Text.Length > 32 || textbox_SSID.Text.Length < 1 || Encoding.UTF8.GetByteCount(textbox_SSID.Text) != textbox_SSID.Text.Length)
@@ -216,9 +216,9 @@ namespace QuickAccess
                 StartLoading(radiobutton_NetworkSharing, loading_NetworkSharing);
 
                 if (!AutoOnNS)
-                    combobox_NetworkSharing.IsEnabled = textbox_SSID.IsEnabled = textbox_PWD.IsEnabled = !(bool)(sender as RadioButton).IsChecked;
+                    combobox_NetworkSharing.IsEnabled = textbox_SSID.IsEnabled = textbox_PWD.IsEnabled = !(sender as RadioButton).IsChecked;
                 else
-                    textbox_SSID.IsEnabled = textbox_PWD.IsEnabled = !(bool)(sender as RadioButton).IsChecked;
+                    textbox_SSID.IsEnabled = textbox_PWD.IsEnabled = !(sender as RadioButton).IsChecked;
 
                 radiobutton_AirplanMode.IsEnabled = false;
                 radiobutton_WiFi.IsEnabled = false;
@@ -227,7 +227,7 @@ namespace QuickAccess
 
                 NAMEDPIPE_COMMAND infodata = new NAMEDPIPE_COMMAND();
                 infodata.Command = Convert.ToInt32(SERVICE_COMMAND.CMD_NETWORKSHARING_SET);
-                infodata.State = (bool)(sender as RadioButton).IsChecked ? 1 : 0;
+                infodata.State = (sender as RadioButton).IsChecked ? 1 : 0;
 
                 if (!AutoOnNS)
                     infodata.Data = int.Parse(combobox_NetworkSharing.SelectedValue.ToString());
@@ -256,7 +256,7 @@ namespace QuickAccess
                 radiobutton_AirplanMode.IsEnabled = true;
                 radiobutton_WiFi.IsEnabled = true;
                 radiobutton_BT.IsEnabled = true;
-                radiobutton_3G.IsEnabled = radiobutton_AirplanMode.IsChecked == true ? false : true;
+                radiobutton_3G.IsEnabled = !radiobutton_AirplanMode.IsChecked;
             }
             catch (Exception ex)
             {
@@ -276,7 +276,7 @@ namespace QuickAccess
 
                 NAMEDPIPE_COMMAND infodata = new NAMEDPIPE_COMMAND();
                 infodata.Command = Convert.ToInt32(SERVICE_COMMAND.CMD_SUNLIGHTREADING);
-                infodata.State = (bool)radiobutton_Sunlight.IsChecked ? 1 : 0;
+                infodata.State = radiobutton_Sunlight.IsChecked ? 1 : 0;
 
                 infodata = await Task.Run(() =>
                 {

@@ -46,7 +46,7 @@ namespace QuickAccess
                         radiobutton_AirplanMode.IsChecked =  iRequestState == 1;
                         // Airplane mode on disables the 3G toggle. A registry result of -1 skips
                         // this block and leaves both controls as they were.
-                        radiobutton_3G.IsEnabled = !(bool)(radiobutton_AirplanMode.IsChecked);
+                        radiobutton_3G.IsEnabled = !radiobutton_AirplanMode.IsChecked;
                     }
                     #endregion ReadAirplanMode
 

@@ -119,7 +119,7 @@ namespace QuickAccess
         /// MainWindow can read it.
         /// </summary>
         public static bool IsActivate = true;
-        [System.STAThreadAttribute()]
+        [STAThread]
         public static void Main(string[] args)
         {
             var app = new App();
@@ -141,7 +141,7 @@ namespace QuickAccess
             app.Resources = DictMUI;
 
             // guest user
-            if ((IsGuest() == true) || (true == IsDomainGuest))
+            if (IsGuest() || IsDomainGuest)
             {
                 // Get Product name.
                 var strProductName = "Alririo Quick Access";
@@ -214,7 +214,7 @@ namespace QuickAccess
                     try
                     {
                         ret = GetTokenInformation(identity.Token, TOKEN_INFORMATION_CLASS.TokenGroups, lpTokenGroup, dwLength, out dwLength);
-                        if (ret == true)
+                        if (ret)
                         {
                             uint GroupCount = (uint)Marshal.ReadInt32(lpTokenGroup);
                             // OffsetOf accounts for pointer alignment: Groups starts at byte 4 in
@@ -253,7 +253,7 @@ namespace QuickAccess
             string psz = "";
             IntPtr lpSidStr = IntPtr.Zero;
             ret = externConvertSidToStringSid(Sid, ref lpSidStr);
-            if (ret == true)
+            if (ret)
                 psz = Marshal.PtrToStringAnsi(lpSidStr);
             // FreeHGlobal releases with LocalFree, which this API's output requires. On failure
             // the pointer is still zero and nothing is freed.

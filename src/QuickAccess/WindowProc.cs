@@ -509,8 +509,8 @@ namespace QuickAccess
             NativeMethods.SYSTEM_POWER_STATUS systemPowerState = new NativeMethods.SYSTEM_POWER_STATUS();
             NativeMethods.GetSystemPowerStatus(out systemPowerState);
 
-            NativeMethods.PowerWriteACValueIndex(IntPtr.Zero, ref gPwrScheme, ref subGrup, ref targetGuid, (uint)value);
-            NativeMethods.PowerWriteDCValueIndex(IntPtr.Zero, ref gPwrScheme, ref subGrup, ref targetGuid, (uint)value);
+            NativeMethods.PowerWriteACValueIndex(IntPtr.Zero, ref gPwrScheme, ref subGrup, ref targetGuid, value);
+            NativeMethods.PowerWriteDCValueIndex(IntPtr.Zero, ref gPwrScheme, ref subGrup, ref targetGuid, value);
 
             NativeMethods.PowerSetActiveScheme(IntPtr.Zero, ref gPwrScheme);
         }
@@ -578,44 +578,44 @@ namespace QuickAccess
                         NetworkRadioStatus.Type = (int)EVENT_TYPE.WIRELESS_WIFI;
                         // For radio types 1, 2, 3, 5 and 6, an lParam of 0 maps to State true and
                         // any other value maps to false.
-                        NetworkRadioStatus.State = lParam.ToInt64().Equals(0) ? true : false;
+                        NetworkRadioStatus.State = lParam.ToInt64() == 0;
                         RaiseNetworkRadioChangeEvent();
                         break;
                     case (long)EVENT_TYPE.WIRELESS_BLUETOOTH:
                         NetworkRadioStatus.Type = (int)EVENT_TYPE.WIRELESS_BLUETOOTH;
-                        NetworkRadioStatus.State = lParam.ToInt64().Equals(0) ? true : false;
+                        NetworkRadioStatus.State = lParam.ToInt64() == 0;
                         RaiseNetworkRadioChangeEvent();
                         break;
                     case (long)EVENT_TYPE.WIRELESS_3G:
                         NetworkRadioStatus.Type = (int)EVENT_TYPE.WIRELESS_3G;
-                        NetworkRadioStatus.State = lParam.ToInt64().Equals(0) ? true : false;
+                        NetworkRadioStatus.State = lParam.ToInt64() == 0;
                         RaiseNetworkRadioChangeEvent();
                         break;
                     case (long)EVENT_TYPE.WIRELESS_HOSTEDNETWORK:
                         NetworkRadioStatus.Type = (int)EVENT_TYPE.WIRELESS_HOSTEDNETWORK;
                         // Type 4 uses the opposite mapping: only an lParam of 1 gives true.
-                        NetworkRadioStatus.State = lParam.ToInt64().Equals(1) ? true : false;
+                        NetworkRadioStatus.State = lParam.ToInt64() == 1;
                         RaiseNetworkRadioChangeEvent();
                         break;
                     case (long)EVENT_TYPE.WIRELESS_GPS:
                         NetworkRadioStatus.Type = (int)EVENT_TYPE.WIRELESS_GPS;
-                        NetworkRadioStatus.State = lParam.ToInt64().Equals(0) ? true : false;
+                        NetworkRadioStatus.State = lParam.ToInt64() == 0;
                         RaiseNetworkRadioChangeEvent();
                         break;
                     case (long)EVENT_TYPE.WIRELESS_NFC:
                         NetworkRadioStatus.Type = (int)EVENT_TYPE.WIRELESS_NFC;
-                        NetworkRadioStatus.State = lParam.ToInt64().Equals(0) ? true : false;
+                        NetworkRadioStatus.State = lParam.ToInt64() == 0;
                         RaiseNetworkRadioChangeEvent();
                         break;
                     case (long)EVENT_TYPE.DISPLAY_SETTING_CHANGED:
                         DisplayOrientationMode.Type = (int)EVENT_TYPE.DISPLAY_SETTING_CHANGED;
-                        DisplayOrientationMode.State = lParam.ToInt64().Equals(0) ? true : false;
+                        DisplayOrientationMode.State = lParam.ToInt64() == 0;
                         RaiseDisplaySettingChangedEvent();
                         break;
                     case (long)EVENT_TYPE.TABTIP_STATECHANGE:
                         TabTipState.Type = (int)EVENT_TYPE.TABTIP_STATECHANGE;
                         // Only an lParam of exactly 1 gives true.
-                        TabTipState.State = lParam.ToInt64() == 1 ? true : false;
+                        TabTipState.State = lParam.ToInt64() == 1;
                         RaiseTabTipStateChangedEvent();
                         break;
                     case (long)EVENT_TYPE.DEVICE_CHANGED_NEW:
@@ -636,7 +636,7 @@ namespace QuickAccess
                     case (long)EVENT_TYPE.DUST_CLEAN:
                         FanTableState.Type = (int)EVENT_TYPE.DUST_CLEAN;
                         // Any nonzero lParam counts as true.
-                        FanTableState.State = lParam.ToInt64().Equals(0) ? false : true;
+                        FanTableState.State = lParam.ToInt64() != 0;
                         RaiseFanTableStateChangedEvent();
                         break;
                     case (long)EVENT_TYPE.UPDATE_RADIOBUTTON:
@@ -651,7 +651,7 @@ namespace QuickAccess
                     // On the INetwork message, only code 5 is handled. Other codes are ignored.
                     case (long)INETWORK_EVENT.EVENT_NETWORKCONNECTIONCONNECTIVITYCHANGED:
                         NetworkStatus.Type = (int)INETWORK_EVENT.EVENT_NETWORKCONNECTIONCONNECTIVITYCHANGED;
-                        NetworkStatus.State = lParam.ToInt64().Equals(0) ? false : true;
+                        NetworkStatus.State = lParam.ToInt64() != 0;
                         RaiseNetworkChangeEvent();
                         break;
                 }
@@ -818,7 +818,7 @@ namespace QuickAccess
                         NetworkRadioStatus.Type = (int)EVENT_TYPE.WIRELESS_AIRPLANEMODE;
                         // The value is read again from the registry instead of being taken from
                         // the event args. State is true only when the value reads as 1.
-                        NetworkRadioStatus.State = CSMethods.RegistryCheckLM(AIRPLANE_MODE_REG_PATH, AIRPLANE_MODE_REG_VALUE) == 1 ? true : false;
+                        NetworkRadioStatus.State = CSMethods.RegistryCheckLM(AIRPLANE_MODE_REG_PATH, AIRPLANE_MODE_REG_VALUE) == 1;
                         RaiseNetworkRadioChangeEvent();
                     }));
                     break;
