@@ -88,8 +88,8 @@ namespace Library
                 if (str != null)
                 {
                     // Sent as raw UTF-16 after the struct, with no length prefix or terminator.
-                    byte[] addtowl = Encoding.Unicode.GetBytes(str);
-                    pipe.Write(addtowl, 0, addtowl.Length);
+                    byte[] strBytes = Encoding.Unicode.GetBytes(str);
+                    pipe.Write(strBytes, 0, strBytes.Length);
                 }
             }
             catch { }
@@ -108,13 +108,13 @@ namespace Library
             if (devInfoList != null && infodata.Command == (int)NAMEDPIPE_REPLY.NAMEDPIPE_RE_SUCCESS && infodata.Data > 0)
             {
                 DEVICEINFO info = new DEVICEINFO();
-                byte[] array = NativeMethods.StructToBytes(info);
+                byte[] recordBytes = NativeMethods.StructToBytes(info);
                 try
                 {
                     for (int i = 0; i < infodata.Data; i++)
                     {
-                        pipe.Read(array, 0, array.Length);
-                        info = NativeMethods.BytesToStruct<DEVICEINFO>(array);
+                        pipe.Read(recordBytes, 0, recordBytes.Length);
+                        info = NativeMethods.BytesToStruct<DEVICEINFO>(recordBytes);
                         devInfoList.Add(info);
                     }
                 }
@@ -140,11 +140,11 @@ namespace Library
 
             // Serialising the caller's struct only sizes the read buffer. Its contents are
             // overwritten when the read succeeds.
-            byte[] array = NativeMethods.StructToBytes(hostednetworkinfo);
+            byte[] replyBytes = NativeMethods.StructToBytes(hostednetworkinfo);
             try
             {
-                pipe.Read(array, 0, array.Length);
-                hostednetworkinfo = NativeMethods.BytesToStruct<HOSTEDNETWORKINFO>(array);
+                pipe.Read(replyBytes, 0, replyBytes.Length);
+                hostednetworkinfo = NativeMethods.BytesToStruct<HOSTEDNETWORKINFO>(replyBytes);
             }
             catch { }
             pipe.Close();

@@ -48,7 +48,7 @@ namespace QuickAccess
         }
 
         double tmpSliderValue;
-        bool flag = false;
+        bool pressed = false;
         /// <summary>
         /// After a press, a click without movement toggles, and a drag snaps to the nearer end. For
         /// example, press at 0 and release at 0.7 snaps to 1 and fires. Release at 0.3 snaps back
@@ -56,11 +56,11 @@ namespace QuickAccess
         /// </summary>
         private void slider_PreviewMouseLeftButtonUp(object sender, MouseButtonEventArgs e)
         {
-            if (!flag) return;
+            if (!pressed) return;
             //如果前面没有触发按下事件，就不会触发up事件。
             //这种情况发生与slider开始的值为0，但是在按下的时候，此值被程序改变了。
             //这样可能会引起不正常的click事件。
-            flag = false;
+            pressed = false;
             var slider = sender as Slider;
             if (slider.Value == tmpSliderValue)//表示只点击了，没有滑动
             {
@@ -89,7 +89,7 @@ namespace QuickAccess
         private void slider_PreviewMouseLeftButtonDown(object sender, MouseButtonEventArgs e)
         {
             //临时存储当前滚动条的值
-            flag = true;
+            pressed = true;
             tmpSliderValue = (sender as Slider).Value;
         }
 
